@@ -75,11 +75,11 @@ namespace DEMO
             {
                 throw new Exception("[" + "resp_code" + "] parameter is not present");
             }
-            if (data2["resp_code"].ToString().Equals("S"))
+            if (data2["resp_code"].Equals("S"))
             {
                 Console.WriteLine("解绑成功！");
             }
-            else if (data2["resp_code"].ToString().Equals("F"))
+            else if (data2["resp_code"].Equals("F"))
             {
                 Console.WriteLine("解绑失败！");
             }

@@ -112,7 +112,7 @@ namespace DEMO
             {
                 throw new Exception("[" + "resp_code" + "] parameter is not present");
             }
-            if (data2["resp_code"].ToString().Equals("S"))
+            if (data2["resp_code"].Equals("S"))
             {
                 if (!data2.ContainsKey("dgtl_envlp"))
                 {

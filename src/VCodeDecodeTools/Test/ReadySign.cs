@@ -95,7 +95,7 @@ namespace DEMO
                 throw new Exception("[" + "dgtl_envlp" + "] parameter is not present");
             }
             //获取是否成功
-            if (data2["resp_code"].ToString().Equals("S"))
+            if (data2["resp_code"].Equals("S"))
             {
                 String dgtl_envlpNew = RSAUtil.DecryptRSAByPfx(data2["dgtl_envlp"], pfxPath, "your_pfx_password");
                 Console.WriteLine("返回数字信封：" + dgtl_envlpNew);

@@ -115,15 +115,15 @@ namespace DEMO
             {
                 throw new Exception("[" + "resp_code" + "] parameter is not present");
             }
-            if (data2["resp_code"].ToString().Equals("S"))
+            if (data2["resp_code"].Equals("S"))
             {
                 Console.WriteLine("支付成功！[trans_id:" + data2["trans_id"] + "]");
             }
-            else if (data2["resp_code"].ToString().Equals("I"))
+            else if (data2["resp_code"].Equals("I"))
             {
                 Console.WriteLine("处理中！");
             }
-            else if (data2["resp_code"].ToString().Equals("F"))
+            else if (data2["resp_code"].Equals("F"))
             {
                 Console.WriteLine("失败！");
             }
